@@ -1,0 +1,199 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+
+namespace MountProc
+{
+    public partial class TMountForm : Form
+    {
+        public const int SWP_NOSIZE = 0x0001;
+        public const int GW_HWNDPREV = 3;
+
+        [DllImport("user32.dll", EntryPoint = "GetWindowRect")]   //取得窗体大小  
+        public static extern int GetWindowRect(IntPtr Hwnd, out RECT lpRect);
+        
+        //位置序结构  
+        public struct RECT
+        {
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
+        }
+
+        [DllImport("user32.dll", EntryPoint = "GetWindow")]
+        public static extern IntPtr GetNextWindow(IntPtr hwnd, int wFlag);
+        [DllImport("user32.dll", EntryPoint = "SetWindowPos")]
+        public static extern int SetWindowPos(IntPtr hwnd, int hWndInsertAfter, int x, int y, int cx, int cy, int wFlags);
+
+        IntPtr MainWindow = IntPtr.Zero;
+        Socket CommSocket;
+        Thread ListenThread;
+
+        public TMountForm(int CommProt)
+        {
+            InitializeComponent();
+
+            CommSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            int n = 1;
+            while (true)
+            {
+                try
+                {
+                    CommSocket.Connect("127.0.0.1", CommProt);
+                    ListenThread = new Thread(new ThreadStart(BeginReceive));
+                    ListenThread.Start();
+                    break;
+                }
+                catch (SocketException e)
+                {
+                    // Only a refused connection is retried, at once and with no delay, for at most
+                    // five attempts in all. Any other error, or a fifth refusal, ends the process.
+                    if ((e.SocketErrorCode == SocketError.ConnectionRefused) && (n < 5))
+                    {
+                        n++;
+                    }
+                    else
+                    {
+                        System.Environment.Exit(0);
+                    }
+                }
+            }
+        }
+
+        public void BeginReceive()
+        {
+            byte[] buff = new byte[200];
+            while (true)
+            {
+                CommSocket.Receive(buff);
+                switch (buff[0])
+                {
+                    case 1: //取得主窗口句柄
+                        // Bytes 1 to 4 hold the handle as an Int32. Until this message arrives,
+                        // MainWindow stays zero and the strip stays hidden.
+                        MainWindow = (IntPtr)BitConverter.ToInt32(buff, 1);
+                        AddButtonChange(false);
+                        SendButtonChange(false);
+                        break;
+                    case 10:
+                        AddButtonChange(false);
+                        break;
+                    case 11:
+                        AddButtonChange(true);
+                        break;
+                    case 20:
+                        SendButtonChange(false);
+                        break;
+                    case 21:
+                        SendButtonChange(true);
+                        break;
+                    case 255:
+                        System.Environment.Exit(0);
+                        break;
+
+                }
+            }
+        }
+        public delegate void TButtonChange(bool Enabled);
+        public void AddButtonChange(bool Enabled)
+        {
+            // The receive thread calls this method, so the change is handed synchronously to the
+            // UI thread.
+            if (this.InvokeRequired)
+            {
+                TButtonChange Method = new TButtonChange(AddButtonChange);
+                this.Invoke(Method, Enabled);
+                return;
+            }
+            else
+            {
+                mf_btn_StopAdd.Enabled = Enabled;
+            }
+        }
+
+        public void SendButtonChange(bool Enabled)
+        {
+            if (this.InvokeRequired)
+            {
+                TButtonChange Method = new TButtonChange(SendButtonChange);
+                this.Invoke(Method, Enabled);
+                return;
+            }
+            else
+            {
+                mf_btn_StopSend.Enabled = Enabled;
+            }
+        }
+
+        private void TMountForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            // Closing by the user or by Task Manager is cancelled. The strip ends only through
+            // Environment.Exit.
+            if ((e.CloseReason == CloseReason.UserClosing) || (e.CloseReason == CloseReason.TaskManagerClosing))
+            {
+                e.Cancel = true;
+            }
+        }
+
+        private void Timer1_Tick(object sender, EventArgs e)
+        {
+            RECT rect;
+            IntPtr NextWindow;
+            try
+            {
+                if (MainWindow != IntPtr.Zero)
+                {
+                    this.Visible = true;
+                    rect = new RECT();
+                    GetWindowRect(MainWindow, out rect);
+                    NextWindow = GetNextWindow(MainWindow, GW_HWNDPREV);
+                    // Puts the strip 170 px in from the main window's right edge and 2 px below
+                    // its top, e.g. Right=1000, Width=165 gives x=665. Inserting after the window
+                    // above MainWindow in z-order places the strip directly above it. SWP_NOSIZE
+                    // means the zero size is ignored.
+                    SetWindowPos(this.Handle, NextWindow.ToInt32(), rect.Right - 170 - this.Width, rect.Top + 2,
+                        0, 0, SWP_NOSIZE);
+                }
+                else
+                {
+                    this.Visible = false;
+                }
+
+                DateTime d = DateTime.Now;
+                if (d.Second == 0)
+                {
+                    // A one-byte heartbeat goes out in the first 100 ms of each minute, and only
+                    // while the socket is connected.
+                    if ((DateTime.Now.Millisecond < 100) && (CommSocket != null) && CommSocket.Connected)
+                    {
+                        CommSocket.Send(new byte[] { 1 });
+                    }
+                }
+            }
+            catch
+            {
+                // Errors are swallowed so the timer keeps ticking.
+                ;
+            }
+        }
+
+        private void mf_btn_StopAdd_Click(object sender, EventArgs e)
+        {
+            if ((CommSocket != null) && CommSocket.Connected)
+            {
+                CommSocket.Send(new byte[] { 11 });
+            }
+        }
+
+        private void mf_btn_StopSend_Click(object sender, EventArgs e)
+        {
+            if ((CommSocket != null) && CommSocket.Connected)
+            {
+                CommSocket.Send(new byte[] { 21 });
+            }
+        }
+    }
+}
