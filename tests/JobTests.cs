@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace MountProc.Tests
+{
+    // Plays the host: listens on a free loopback port and starts the built MountProc.exe with it.
+    class Host : IDisposable
+    {
+        public readonly Process Strip;
+        public readonly Socket Link;
+
+        public Host()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Strip = StartStrip(((IPEndPoint)listener.LocalEndpoint).Port);
+            var accept = listener.AcceptSocketAsync();
+            Assert.True(accept.Wait(30000), "the strip did not connect");
+            Link = accept.Result;
+            listener.Stop();
+        }
+
+        public static Process StartStrip(int port)
+        {
+            return Process.Start(new ProcessStartInfo("mono", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MountProc.exe") + " " + port) { UseShellExecute = false });
+        }
+
+        // The strip reads one message per Receive, so each gets time to be taken alone.
+        public void Send(params byte[] message)
+        {
+            Link.Send(message);
+            Thread.Sleep(500);
+        }
+
+        public void SendMainWindow(int handle)
+        {
+            var message = new byte[5];
+            message[0] = 1;
+            BitConverter.GetBytes(handle).CopyTo(message, 1);
+            Send(message);
+        }
+
+        public bool Receives(byte expected, int ms)
+        {
+            var buff = new byte[100];
+            var end = DateTime.Now.AddMilliseconds(ms);
+            while (DateTime.Now < end)
+            {
+                if (Link.Poll(10000, SelectMode.SelectRead) && Array.IndexOf(buff, expected, 0, Link.Receive(buff)) >= 0)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public void Dispose()
+        {
+            if (!Strip.HasExited)
+            {
+                Strip.Kill();
+            }
+            Link.Close();
+        }
+
+        public static string Run(string file, string args)
+        {
+            var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output;
+        }
+
+        // Clicks at (x, 10) inside the strip's window, as the X server places it.
+        public static void ClickStrip(int x)
+        {
+            Run("xdotool", "search --sync --onlyvisible --name ^TMountForm$ mousemove --window %1 " + x + " 10 click 1");
+        }
+    }
+
+    public class JobTests
+    {
+        [Fact]
+        public void StartConnectsOrEndsWhenRefused()
+        {
+            using (new Host())
+            {
+            }
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var strip = Host.StartStrip(port);
+            Assert.True(strip.WaitForExit(30000));
+            Assert.Equal(0, strip.ExitCode);
+        }
+
+        [Theory]
+        [InlineData(11, 10, 40)]
+        [InlineData(21, 20, 125)]
+        public void ButtonSendsOnlyWhenEnabled(byte enable, byte disable, int x)
+        {
+            int root = int.Parse(Host.Run("xdotool", "search --maxdepth 0 \"\""));
+            using (var host = new Host())
+            {
+                host.SendMainWindow(root);
+                host.Send(enable);
+                Host.ClickStrip(x);
+                Assert.True(host.Receives(enable, 5000));
+
+                host.SendMainWindow(root);
+                Host.ClickStrip(x);
+                Assert.False(host.Receives(enable, 1500));
+
+                host.Send(enable);
+                host.Send(disable);
+                Host.ClickStrip(x);
+                Assert.False(host.Receives(enable, 1500));
+            }
+        }
+
+        [Fact]
+        public void HeartbeatEachMinute()
+        {
+            using (var host = new Host())
+            {
+                Assert.True(host.Receives(1, 61000));
+            }
+        }
+
+        [Fact]
+        public void EndsOn255()
+        {
+            using (var host = new Host())
+            {
+                host.Send(255);
+                Assert.True(host.Strip.WaitForExit(10000));
+                Assert.Equal(0, host.Strip.ExitCode);
+            }
+        }
+    }
+}
