@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -80,6 +81,24 @@ namespace MountProc.Tests
         {
             Run("xdotool", "search --sync --onlyvisible --name ^TMountForm$ mousemove --window %1 " + x + " 10 click 1");
         }
+
+        public static int Field(string text, string name)
+        {
+            return int.Parse(Regex.Match(text, name + @"\s+(-?\d+)").Groups[1].Value);
+        }
+
+        // The strip's top-level window stands 170 px plus the form's width in from the main window's
+        // right edge, 2 px below its top and directly above it, as the X server has them.
+        public static void AssertMounted(string main, string strip)
+        {
+            string m = Run("xwininfo", "-id " + main), s = Run("xwininfo", "-all -id " + strip);
+            int formWidth = Field(s, @"\(\)"); // the form's own window, the top-level's child
+            Assert.Equal(Field(m, "upper-left X:") + Field(m, "Width:") - 170 - formWidth, Field(s, "upper-left X:"));
+            Assert.Equal(Field(m, "upper-left Y:") + 2, Field(s, "upper-left Y:"));
+            string[] stack = Run("xwininfo", "-root -children").Split('\n'); // top-most first
+            Func<string, int> place = id => Array.FindIndex(stack, l => l.Trim().StartsWith("0x" + int.Parse(id).ToString("x") + " "));
+            Assert.Equal(place(main) - 1, place(strip));
+        }
     }
 
     public class JobTests
@@ -97,6 +116,31 @@ namespace MountProc.Tests
             var strip = Host.StartStrip(port);
             Assert.True(strip.WaitForExit(30000));
             Assert.Equal(0, strip.ExitCode);
+        }
+
+        [Fact]
+        public void MountsOnMainWindowAndFollowsIt()
+        {
+            var main = Process.Start("xmessage", "-bw 0 -geometry 300x200+100+100 main");
+            try
+            {
+                string mainId = Host.Run("xdotool", "search --sync --class Xmessage").Trim();
+                using (var host = new Host())
+                {
+                    Thread.Sleep(2000);
+                    Assert.Equal("", Host.Run("xdotool", "search --onlyvisible --name ^TMountForm$"));
+                    host.SendMainWindow(int.Parse(mainId));
+                    string strip = Host.Run("xdotool", "search --sync --onlyvisible --name ^TMountForm$").Trim();
+                    Host.AssertMounted(mainId, strip);
+                    Host.Run("xdotool", "windowmove " + mainId + " 500 300");
+                    Thread.Sleep(500);
+                    Host.AssertMounted(mainId, strip);
+                }
+            }
+            finally
+            {
+                main.Kill();
+            }
         }
 
         [Theory]
