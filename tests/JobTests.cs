@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
@@ -39,10 +40,7 @@ namespace MountProc.Tests
 
         public void SendMainWindow(int handle)
         {
-            var message = new byte[5];
-            message[0] = 1;
-            BitConverter.GetBytes(handle).CopyTo(message, 1);
-            Send(message);
+            Send(new byte[] { 1 }.Concat(BitConverter.GetBytes(handle)).ToArray());
         }
 
         public bool Receives(byte expected, int ms)
@@ -64,6 +62,7 @@ namespace MountProc.Tests
             if (!Strip.HasExited)
             {
                 Strip.Kill();
+                Strip.WaitForExit();
             }
             Link.Close();
         }
@@ -140,6 +139,7 @@ namespace MountProc.Tests
             finally
             {
                 main.Kill();
+                main.WaitForExit();
             }
         }
 
@@ -148,7 +148,7 @@ namespace MountProc.Tests
         [InlineData(21, 20, 125)]
         public void ButtonSendsOnlyWhenEnabled(byte enable, byte disable, int x)
         {
-            int root = int.Parse(Host.Run("xdotool", "search --maxdepth 0 \"\""));
+            int root = Convert.ToInt32(Regex.Match(Host.Run("xwininfo", "-root"), "0x[0-9a-f]+").Value, 16);
             using (var host = new Host())
             {
                 host.SendMainWindow(root);
