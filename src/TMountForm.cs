@@ -9,6 +9,7 @@ namespace MountProc
     public partial class TMountForm : Form
     {
         public const int SWP_NOSIZE = 0x0001;
+        public const int SWP_NOACTIVATE = 0x0010;
         public const int GW_HWNDPREV = 3;
 
         [DllImport("user32.dll", EntryPoint = "GetWindowRect")]   //取得窗体大小  
@@ -153,9 +154,9 @@ namespace MountProc
                     // Puts the strip 170 px in from the main window's right edge and 2 px below
                     // its top, e.g. Right=1000, Width=165 gives x=665. Inserting after the window
                     // above MainWindow in z-order places the strip directly above it. SWP_NOSIZE
-                    // means the zero size is ignored.
+                    // means the zero size is ignored; SWP_NOACTIVATE leaves the focus where it is.
                     SetWindowPos(this.Handle, NextWindow.ToInt32(), rect.Right - 170 - this.Width, rect.Top + 2,
-                        0, 0, SWP_NOSIZE);
+                        0, 0, SWP_NOSIZE | SWP_NOACTIVATE);
                 }
                 else
                 {

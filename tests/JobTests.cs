@@ -132,8 +132,10 @@ namespace MountProc.Tests
                     string strip = Host.Run("xdotool", "search --sync --onlyvisible --name ^TMountForm$").Trim();
                     Host.AssertMounted(mainId, strip);
                     Host.Run("xdotool", "windowmove " + mainId + " 500 300");
+                    Host.Run("xdotool", "windowfocus " + mainId);
                     Thread.Sleep(500);
                     Host.AssertMounted(mainId, strip);
+                    Assert.Equal(mainId, Host.Run("xdotool", "getwindowfocus -f").Trim()); // the strip takes no focus
                 }
             }
             finally

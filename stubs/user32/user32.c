@@ -4,6 +4,7 @@
 #include <stdint.h>
 
 #define SWP_NOSIZE 0x0001
+#define SWP_NOACTIVATE 0x0010
 #define GW_HWNDPREV 3
 
 typedef struct { int Left, Top, Right, Bottom; } RECT;
@@ -76,7 +77,8 @@ intptr_t GetWindow(intptr_t hwnd, int flag)
 }
 
 /* Moves (and unless SWP_NOSIZE resizes) hwnd's top-level window and stacks it directly below
-   insert_after, or on top for 0; stacking stays as it is when insert_after is that window. */
+   insert_after, or on top for 0; stacking stays as it is when insert_after is that window.
+   Unless SWP_NOACTIVATE it also takes the keyboard focus. */
 int SetWindowPos(intptr_t hwnd, int insert_after, int x, int y, int cx, int cy, int flags)
 {
     XWindowChanges c;
@@ -99,6 +101,8 @@ int SetWindowPos(intptr_t hwnd, int insert_after, int x, int y, int cx, int cy, 
     }
     failed = 0;
     XConfigureWindow(dpy, top, mask, &c);
+    if (!(flags & SWP_NOACTIVATE))
+        XSetInputFocus(dpy, top, RevertToParent, CurrentTime);
     XSync(dpy, False);
     return !failed;
 }
