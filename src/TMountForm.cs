@@ -45,6 +45,7 @@ namespace MountProc
                 {
                     CommSocket.Connect("127.0.0.1", CommProt);
                     ListenThread = new Thread(new ThreadStart(BeginReceive));
+                    ListenThread.IsBackground = true;
                     ListenThread.Start();
                     break;
                 }
@@ -67,9 +68,29 @@ namespace MountProc
         public void BeginReceive()
         {
             byte[] buff = new byte[200];
+            int len = 0, n;
             while (true)
             {
-                CommSocket.Receive(buff);
+                // Reads on until the buffer starts with a whole message: five bytes for message 1,
+                // one for any other.
+                if ((len == 0) || ((buff[0] == 1) && (len < 5)))
+                {
+                    try
+                    {
+                        n = CommSocket.Receive(buff, len, buff.Length - len, SocketFlags.None);
+                    }
+                    catch (SocketException)
+                    {
+                        break;
+                    }
+                    if (n == 0)
+                    {
+                        // The host has closed the connection.
+                        break;
+                    }
+                    len += n;
+                    continue;
+                }
                 switch (buff[0])
                 {
                     case 1: //取得主窗口句柄
@@ -96,7 +117,13 @@ namespace MountProc
                         break;
 
                 }
+                // The message taken leaves the buffer; the next one moves to its start.
+                n = (buff[0] == 1) ? 5 : 1;
+                len -= n;
+                Array.Copy(buff, n, buff, 0, len);
             }
+            // Once closed, the socket is no longer Connected, so clicks and heartbeats send nothing.
+            CommSocket.Close();
         }
         public delegate void TButtonChange(bool Enabled);
         public void AddButtonChange(bool Enabled)

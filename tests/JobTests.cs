@@ -31,16 +31,16 @@ namespace MountProc.Tests
             return Process.Start(new ProcessStartInfo("mono", System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MountProc.exe") + " " + port) { UseShellExecute = false });
         }
 
-        // The strip reads one message per Receive, so each gets time to be taken alone.
+        // Each send gets time to be taken before the test goes on.
         public void Send(params byte[] message)
         {
             Link.Send(message);
             Thread.Sleep(500);
         }
 
-        public void SendMainWindow(int handle)
+        public void SendMainWindow(int handle, params byte[] next)
         {
-            Send(new byte[] { 1 }.Concat(BitConverter.GetBytes(handle)).ToArray());
+            Send(new byte[] { 1 }.Concat(BitConverter.GetBytes(handle)).Concat(next).ToArray());
         }
 
         public bool Receives(byte expected, int ms)
@@ -67,6 +67,13 @@ namespace MountProc.Tests
             Link.Close();
         }
 
+        // The strip's processor time in clock ticks (user and system), as /proc has it.
+        public long CpuTicks()
+        {
+            string[] stat = System.IO.File.ReadAllText("/proc/" + Strip.Id + "/stat").Split(')')[1].Split(' ');
+            return long.Parse(stat[12]) + long.Parse(stat[13]);
+        }
+
         public static string Run(string file, string args)
         {
             var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });
@@ -75,10 +82,15 @@ namespace MountProc.Tests
             return output;
         }
 
-        // Clicks at (x, 10) inside the strip's window, as the X server places it.
+        public static int RootWindow()
+        {
+            return Convert.ToInt32(Regex.Match(Run("xwininfo", "-root"), "0x[0-9a-f]+").Value, 16);
+        }
+
+        // Clicks at (x, 10) inside the strip's window, as the X server places it, waiting 10 s at most.
         public static void ClickStrip(int x)
         {
-            Run("xdotool", "search --sync --onlyvisible --name ^TMountForm$ mousemove --window %1 " + x + " 10 click 1");
+            Run("timeout", "10 xdotool search --sync --onlyvisible --name ^TMountForm$ mousemove --window %1 " + x + " 10 click 1");
         }
 
         public static int Field(string text, string name)
@@ -150,11 +162,10 @@ namespace MountProc.Tests
         [InlineData(21, 20, 125)]
         public void ButtonSendsOnlyWhenEnabled(byte enable, byte disable, int x)
         {
-            int root = Convert.ToInt32(Regex.Match(Host.Run("xwininfo", "-root"), "0x[0-9a-f]+").Value, 16);
+            int root = Host.RootWindow();
             using (var host = new Host())
             {
-                host.SendMainWindow(root);
-                host.Send(enable);
+                host.SendMainWindow(root, enable); // both messages in one read
                 Host.ClickStrip(x);
                 Assert.True(host.Receives(enable, 5000));
 
@@ -166,6 +177,28 @@ namespace MountProc.Tests
                 host.Send(disable);
                 Host.ClickStrip(x);
                 Assert.False(host.Receives(enable, 1500));
+            }
+        }
+
+        // When the host closes or resets the connection, the strip neither spins nor dies, even on a click.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void StaysIdleWhenHostGoes(bool reset)
+        {
+            int root = Host.RootWindow();
+            using (var host = new Host())
+            {
+                host.SendMainWindow(root, 11);
+                host.Link.LingerState = new LingerOption(reset, 0);
+                host.Link.Close();
+                Thread.Sleep(500);
+                Host.ClickStrip(40);
+                Host.ClickStrip(40);
+                long ticks = host.CpuTicks();
+                Thread.Sleep(2000);
+                Assert.False(host.Strip.HasExited);
+                Assert.True(host.CpuTicks() - ticks < 100); // under 1 s of 2
             }
         }
 
