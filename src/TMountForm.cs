@@ -33,7 +33,7 @@ namespace MountProc
         Socket CommSocket;
         Thread ListenThread;
 
-        public TMountForm(int CommProt)
+        public TMountForm(int CommPort)
         {
             InitializeComponent();
 
@@ -43,7 +43,7 @@ namespace MountProc
             {
                 try
                 {
-                    CommSocket.Connect("127.0.0.1", CommProt);
+                    CommSocket.Connect("127.0.0.1", CommPort);
                     ListenThread = new Thread(new ThreadStart(BeginReceive));
                     ListenThread.IsBackground = true;
                     ListenThread.Start();
