@@ -132,8 +132,7 @@ namespace MountProc
             // UI thread.
             if (this.InvokeRequired)
             {
-                TButtonChange Method = new TButtonChange(AddButtonChange);
-                this.Invoke(Method, Enabled);
+                this.Invoke(new TButtonChange(AddButtonChange), Enabled);
                 return;
             }
             else
@@ -146,8 +145,7 @@ namespace MountProc
         {
             if (this.InvokeRequired)
             {
-                TButtonChange Method = new TButtonChange(SendButtonChange);
-                this.Invoke(Method, Enabled);
+                this.Invoke(new TButtonChange(SendButtonChange), Enabled);
                 return;
             }
             else
@@ -175,7 +173,6 @@ namespace MountProc
                 if (MainWindow != IntPtr.Zero)
                 {
                     this.Visible = true;
-                    rect = new RECT();
                     GetWindowRect(MainWindow, out rect);
                     NextWindow = GetNextWindow(MainWindow, GW_HWNDPREV);
                     // Puts the strip 170 px in from the main window's right edge and 2 px below
@@ -190,8 +187,7 @@ namespace MountProc
                     this.Visible = false;
                 }
 
-                DateTime d = DateTime.Now;
-                if (d.Second == 0)
+                if (DateTime.Now.Second == 0)
                 {
                     // A one-byte heartbeat goes out in the first 100 ms of each minute, and only
                     // while the socket is connected.
