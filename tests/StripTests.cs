@@ -112,7 +112,7 @@ namespace MountProc.Tests
         }
     }
 
-    public class JobTests
+    public class StripTests
     {
         [Fact]
         public void StartConnectsOrEndsWhenRefused()
